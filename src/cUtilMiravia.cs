@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using Microsoft.Win32;
 using _UtilCr;
 
 namespace _UtilMiravia
