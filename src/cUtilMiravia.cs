@@ -353,9 +353,9 @@ namespace _UtilMiravia
 
                 string CadenaConex;
                 cCadenaConexInfo Ret = new cCadenaConexInfo();
-                // The key is opened read-only. When it does not exist, an empty info is returned
-                // with Mensaje left untouched.
-                RegistryKey VarClaveRegistro = Registry.LocalMachine.OpenSubKey(aKeyRoot, false);
+                // The key is opened read-only and closed when the lookup ends. When it does not
+                // exist, an empty info is returned with Mensaje left untouched.
+                using (RegistryKey VarClaveRegistro = Registry.LocalMachine.OpenSubKey(aKeyRoot, false))
                 if (VarClaveRegistro != null)
                 {
                     // A missing value makes GetValue return null. ToString then throws, and the
