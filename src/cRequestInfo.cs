@@ -64,6 +64,8 @@ namespace _UtilMiravia
                     if ((bool)mo["IPEnabled"] == true) MACAddress = mo["MacAddress"].ToString();
                 mo.Dispose();
             }
+            moc.Dispose();
+            mc.Dispose();
             MACAddress = MACAddress.Replace(":", "");
             return MACAddress;
         }
@@ -93,7 +95,7 @@ namespace _UtilMiravia
             StringBuilder FSName = new StringBuilder(256); // File System Name
             strDriveLetter += ":\\";
             long Ret = GetVolumeInformation(strDriveLetter, VolLabel, (UInt32)VolLabel.Capacity, ref serNum, ref maxCompLen, ref VolFlags, FSName, (UInt32)FSName.Capacity);
-            return VolLabel.Capacity.ToString();
+            return new DriveInfo(strDriveLetter).TotalSize.ToString();
         }
 
         /// <summary>
