@@ -19,7 +19,7 @@ namespace _UtilMiravia
     {      
         [DllImport("kernel32.dll")]
         private static extern long GetVolumeInformation(string PathName, StringBuilder VolumeNameBuffer, UInt32 VolumeNameSize, ref UInt32 VolumeSerialNumber, ref UInt32 MaximumComponentLength, ref UInt32 FileSystemFlags, StringBuilder FileSystemNameBuffer, uint FileSystemNameSize);
-        [System.Runtime.InteropServices.DllImport("kernel32.dll")]
+        [DllImport("kernel32.dll")]
         private static extern bool GetComputerName(StringBuilder lpBuffer, ref uint nSize);
 
         /// <summary>
@@ -79,10 +79,10 @@ namespace _UtilMiravia
             UInt32 serNum = 0;
             UInt32 maxCompLen = 0;
             StringBuilder VolLabel = new StringBuilder(256); // Label
-            UInt32 VolFlags = new UInt32();
+            UInt32 VolFlags = 0;
             StringBuilder FSName = new StringBuilder(256); // File System Name
             strDriveLetter += ":\\";
-	        long Ret = GetVolumeInformation(strDriveLetter, VolLabel, (UInt32)VolLabel.Capacity, ref serNum, ref maxCompLen, ref VolFlags, FSName,(UInt32)FSName.Capacity);
+	        GetVolumeInformation(strDriveLetter, VolLabel, (UInt32)VolLabel.Capacity, ref serNum, ref maxCompLen, ref VolFlags, FSName,(UInt32)FSName.Capacity);
             return Convert.ToString(serNum) ;
         }
 
@@ -91,10 +91,10 @@ namespace _UtilMiravia
             UInt32 serNum = 0;
             UInt32 maxCompLen = 0;
             StringBuilder VolLabel = new StringBuilder(256); // Label
-            UInt32 VolFlags = new UInt32();
+            UInt32 VolFlags = 0;
             StringBuilder FSName = new StringBuilder(256); // File System Name
             strDriveLetter += ":\\";
-            long Ret = GetVolumeInformation(strDriveLetter, VolLabel, (UInt32)VolLabel.Capacity, ref serNum, ref maxCompLen, ref VolFlags, FSName, (UInt32)FSName.Capacity);
+            GetVolumeInformation(strDriveLetter, VolLabel, (UInt32)VolLabel.Capacity, ref serNum, ref maxCompLen, ref VolFlags, FSName, (UInt32)FSName.Capacity);
             return new DriveInfo(strDriveLetter).TotalSize.ToString();
         }
 
