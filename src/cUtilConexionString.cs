@@ -36,7 +36,7 @@ namespace _UtilMiravia
         eTipoCadenaDeConexion Tipo;
         /// <summary>
         /// Ctr
-        /// Asumie cUtilConexionString.eTipoCadenaConexion.Plan
+        /// Asumie eTipoCadenaDeConexion.Plan
         /// </summary>
         public cUtilConexionString(string p_Str)
             : this(p_Str,  eTipoCadenaDeConexion.Plan)
@@ -49,7 +49,7 @@ namespace _UtilMiravia
         /// <summary>
         /// Separador
         /// </summary>
-        private char[] Sep = new char[] { char.Parse(";") };
+        private char[] Sep = new char[] { ';' };
 
         /// <summary>
         /// Carga los atributos de conexión en la clase
@@ -59,7 +59,7 @@ namespace _UtilMiravia
         public cUtilConexionString(string p_Str, eTipoCadenaDeConexion TipoCadena)
         {
             Tipo = TipoCadena;
-            Str = p_Str == null ? "" : p_Str.ToString();
+            Str = p_Str == null ? "" : p_Str;
             // At most 100 segments are produced, and the 100th keeps any remaining semicolons in
             // its text.
             string[] Campos = Str.Split(this.Sep, 100);
