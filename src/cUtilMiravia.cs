@@ -141,7 +141,7 @@ namespace _UtilMiravia
             ref string Mensaje,
             string aCadenaConexKey)
         {    
-            // The plusInfo methods shown never return null, so this check only guards a changed
+            // The plusInfo methods never return null, so this check only guards a changed
             // implementation.
             cCadenaConexInfo Info =  ConexionInicialALaBaseDeDatos_plusInfo(aAppSettings, aKey, aKeyRoot, OmitCryp, ref Mensaje, aCadenaConexKey);
             if (Info == null)
